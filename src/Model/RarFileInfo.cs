@@ -1,0 +1,9 @@
+namespace FileBatchRar.Model
+{
+    public class RarFileInfo
+    {
+        public string FileName { get; set; }
+        public string RarName { get; set; }
+        public string Password { get; set; }
+    }
+}
