@@ -57,7 +57,7 @@ namespace FileBatchRar.Common
                     rand.GetBytes(buffer);
                     // Modulo over a 4-byte value leaves a tiny bias toward the first characters of
                     // the set, since 2^32 is not a multiple of its length. For example, a value of
-                    // 100 with a 91-character set picks index 9.
+                    // 100 with this 88-character set picks index 12.
                     int randValue = (int)(BitConverter.ToUInt32(buffer, 0) % (uint)arrayLen);
                     randomCode.Append(codeSerial[randValue]);
                 }
